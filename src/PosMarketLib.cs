@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -10,7 +9,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceProcess;
 using System.Text;
@@ -33,13 +31,13 @@ namespace PosMarket
 			return "{\"Success\": " + (xlSuccess ? "true" : "false") + ", \"Description\": " + QuoteDouble(xcDescription) + xcMore + "}";
 		}
 
-		private static HttpWebResponse Send(string xcPfr, string xcUrl, string xcReqId, string xcBody, string xcCertType, string xcCertName, string xcCertPass)
+		private static (bool Ok, string Status, string Body) Send(string xcPfr, string xcUrl, string xcReqId, string xcBody, string xcCertType, string xcCertName, string xcCertPass)
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(xcUrl);
 			request.ContentType = "application/json";
 			if (xcPfr == "V")
 			{
-				request.ClientCertificates.Add(xcCertType == "PFX" ? new X509Certificate2(xcCertName, xcCertPass) : CertFind(xcCertName) ?? throw new Exception("Sertifikat nije pronađen: " + xcCertName));
+				request.ClientCertificates.Add(xcCertType == "PFX" ? new X509Certificate2(xcCertName, xcCertPass) : Certs().First(c => c.Subject.Contains(xcCertName)));
 			}
 			if (xcReqId != null)
 			{
@@ -53,30 +51,26 @@ namespace PosMarket
 					writer.Write(xcBody);
 				}
 			}
+			HttpWebResponse response;
 			try
 			{
-				return (HttpWebResponse)request.GetResponse();
+				response = (HttpWebResponse)request.GetResponse();
 			}
 			catch (WebException ex) when (ex.Response != null)
 			{
-				return (HttpWebResponse)ex.Response;
+				response = (HttpWebResponse)ex.Response;
 			}
-		}
-
-		private static string Body(HttpWebResponse xoResponse)
-		{
-			using (StreamReader reader = new StreamReader(xoResponse.GetResponseStream()))
+			using (StreamReader reader = new StreamReader(response.GetResponseStream()))
 			{
-				return reader.ReadToEnd();
+				return (response.StatusCode == HttpStatusCode.OK, response.StatusDescription, reader.ReadToEnd());
 			}
 		}
 
-		private static string Answer(HttpWebResponse xoResponse)
+		private static string Answer((bool Ok, string Status, string Body) xoAnswer)
 		{
-			string body = Body(xoResponse);
-			bool ok = xoResponse.StatusCode == HttpStatusCode.OK;
-			string more = ", \"Message\": " + (ok && body != "" ? body : "null") + ", \"ErrObj\": " + (!ok && body != "" ? body : "null");
-			return Convert.ToBase64String(Encoding.UTF8.GetBytes(Json(ok, xoResponse.StatusDescription, more)));
+			string body = xoAnswer.Body == "" ? "null" : xoAnswer.Body;
+			string json = Json(xoAnswer.Ok, xoAnswer.Status, ", \"Message\": " + (xoAnswer.Ok ? body : "null") + ", \"ErrObj\": " + (xoAnswer.Ok ? "null" : body));
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
 		}
 
 		public static string Pfr_Fiskal(string xcPfr, string xcUrl, string xcReqId, string xcInvoice, string xcCertType, string xcCertName, string xcCertPass)
@@ -101,21 +95,19 @@ namespace PosMarket
 
 		public static string Pfr_Veza(string xcPfr, string xcUrl, string xcCertType, string xcCertName, string xcCertPass)
 		{
-			using (HttpWebResponse response = Send(xcPfr, xcUrl + "/api/v3/attention", null, null, xcCertType, xcCertName, xcCertPass))
-			{
-				return Json(response.StatusCode == HttpStatusCode.OK, response.StatusDescription);
-			}
+			var answer = Send(xcPfr, xcUrl + "/api/v3/attention", null, null, xcCertType, xcCertName, xcCertPass);
+			return Json(answer.Ok, answer.Status);
 		}
 
 		public static string Pfr_Pin(string xcPfr, string xcUrl, string xcCertPass)
 		{
-			string code = Body(Send(xcPfr, xcUrl + "/api/v3/pin", null, QuoteDouble(xcCertPass), null, null, null)).Trim().Trim('"');
+			string code = Send(xcPfr, xcUrl + "/api/v3/pin", null, QuoteDouble(xcCertPass), null, null, null).Body.Trim().Trim('"');
 			return Json(code == "0100", Greska(code), ", \"ErrCode\": " + QuoteDouble(code));
 		}
 
 		public static bool PibCheck(string xcPib)
 		{
-			if (xcPib == null || xcPib.Length != 9 || xcPib.Any(c => c < '0' || c > '9'))
+			if (xcPib?.Length != 9 || xcPib.Any(c => c < '0' || c > '9'))
 			{
 				return false;
 			}
@@ -142,11 +134,11 @@ namespace PosMarket
 
 		public static string Greska(string xcCode)
 		{
-			foreach (string item in ("0000 Sve je u redu|0100 PIN je ispravan|0210 Internet dostupan|0220 Internet nedostupan|1100 Memorija 90% puna|1300 Nema bezbednosnog elementa"
+			foreach (string item in ("0000 Sve u redu|0100 PIN ispravan|0210 Internet dostupan|0220 Internet nedostupan|1100 Memorija 90% puna|1300 Nema bezbednosnog elementa"
 				+ "|1400 Potrebna revizija|1500 Potreban PIN|1999 Nedefinisano upozorenje|2100 PIN nije ispravan|2110 Kartica zaključana|2210 Bezbednosni element zaključan"
 				+ "|2220 Greška veze sa bezbednosnim elementom|2230 Neusklađen protokol|2310 Nevažeće poreske oznake|2400 PFR nije konfigurisan|2800 Obavezno polje"
-				+ "|2801 Polje predugo|2802 Polje prekratko|2803 Neispravna dužina polja|2804 Polje van opsega|2805 Neispravna vrednost polja|2806 Neispravan format"
-				+ "|2807 Lista prekratka|2808 Lista preduga|2809 Bezbednosni element istekao").Split('|'))
+				+ "|2801 Predugo polje|2802 Prekratko polje|2803 Pogrešna dužina|2804 Van opsega|2805 Pogrešna vrednost|2806 Pogrešan format|2807 Prekratka lista"
+				+ "|2808 Preduga lista|2809 Bezbednosni element istekao").Split('|'))
 			{
 				if (item.StartsWith(xcCode + " "))
 				{
@@ -161,32 +153,24 @@ namespace PosMarket
 			return Guid.NewGuid().ToString();
 		}
 
-		private static string Md5(string xcText)
-		{
-			return BitConverter.ToString(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(xcText))).Replace("-", "");
-		}
-
 		public static string HidApp(string xcApp, string xcPib)
 		{
-			return Md5(string.Concat(NetworkInterface.GetAllNetworkInterfaces().Select(n => n.GetPhysicalAddress().ToString()).OrderBy(m => m)) + xcApp + xcPib);
+			throw new NotSupportedException();
 		}
 
 		public static string Hid(string xcPib)
 		{
-			return HidApp(null, xcPib);
+			throw new NotSupportedException();
 		}
 
 		public static string TokenGenerate(string xcApp, string xcFirma, string xcHid)
 		{
-			string time = DateTime.Now.ToString("yyyyMMddHHmm");
-			return Convert.ToBase64String(Encoding.UTF8.GetBytes(xcApp + ";" + xcFirma + ";" + time + ";" + Md5(xcApp + xcFirma + time + xcHid)));
+			throw new NotSupportedException();
 		}
 
 		public static string TokenCheck(string xcHid, string xcCode, int xnSpan)
 		{
-			string[] parts = Encoding.UTF8.GetString(Convert.FromBase64String(xcCode)).Split(';');
-			bool ok = parts.Length == 4 && Md5(parts[0] + parts[1] + parts[2] + xcHid) == parts[3] && DateTime.ParseExact(parts[2], "yyyyMMddHHmm", null) >= DateTime.Now.AddMinutes(-xnSpan);
-			return Json(ok, ok ? parts[0] + ";" + parts[1] : "Token nije ispravan");
+			throw new NotSupportedException();
 		}
 
 		public static string UrlInfo(string xcUrl)
@@ -204,13 +188,11 @@ namespace PosMarket
 		{
 			byte[] data = new byte[48];
 			data[0] = 0x1B;
-			using (UdpClient client = new UdpClient(xcServer ?? "pool.ntp.org", 123))
-			{
-				client.Client.ReceiveTimeout = 5000;
-				client.Send(data, data.Length);
-				IPEndPoint server = null;
-				data = client.Receive(ref server);
-			}
+			UdpClient client = new UdpClient(xcServer ?? "pool.ntp.org", 123);
+			client.Send(data, 48);
+			IPEndPoint server = null;
+			data = client.Receive(ref server);
+			client.Close();
 			uint seconds = (uint)IPAddress.NetworkToHostOrder(BitConverter.ToInt32(data, 40));
 			return new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds).ToLocalTime().ToString(Format);
 		}
@@ -242,26 +224,25 @@ namespace PosMarket
 			return Json(reply.Status == IPStatus.Success, reply.Status + " " + reply.RoundtripTime + " ms");
 		}
 
-		private static byte[] Qr(string xcString, string xcFormat, string xcModule)
-		{
-			MemoryStream stream = new MemoryStream();
-			new QRCode(new QRCodeGenerator().CreateQrCode(xcString, QRCodeGenerator.ECCLevel.M)).GetGraphic(int.Parse(xcModule ?? "4")).Save(stream, (ImageFormat)typeof(ImageFormat).GetProperty(xcFormat ?? "Png").GetValue(null));
-			return stream.ToArray();
-		}
-
 		public static string QrString(string xcString, string xcFormat, string xcModule)
 		{
-			return string.IsNullOrEmpty(xcString) ? "" : Convert.ToBase64String(Qr(xcString, xcFormat, xcModule));
+			if (string.IsNullOrEmpty(xcString))
+			{
+				return "";
+			}
+			MemoryStream stream = new MemoryStream();
+			new QRCode(new QRCodeGenerator().CreateQrCode(xcString, QRCodeGenerator.ECCLevel.M)).GetGraphic(int.Parse(xcModule ?? "4")).Save(stream, (ImageFormat)typeof(ImageFormat).GetProperty(xcFormat ?? "Png").GetValue(null));
+			return Convert.ToBase64String(stream.ToArray());
 		}
 
 		public static bool QrFile(string xcString, string xcPath, string xcFile, string xcFormat, string xcModule)
 		{
-			if (string.IsNullOrEmpty(xcString))
+			string image = QrString(xcString, xcFormat, xcModule);
+			if (image != "")
 			{
-				return false;
+				File.WriteAllBytes(Path.Combine(xcPath, xcFile), Convert.FromBase64String(image));
 			}
-			File.WriteAllBytes(Path.Combine(xcPath, xcFile), Qr(xcString, xcFormat, xcModule));
-			return true;
+			return image != "";
 		}
 
 		public static void PosSlip(string xcPrinter, string xcFont, int xnSirina, string xcBlk1, string xcBlk2, string xcQrc)
@@ -273,14 +254,15 @@ namespace PosMarket
 			document.PrinterSettings.PrinterName = xcPrinter;
 			document.PrintPage += (sender, e) =>
 			{
-				float y = e.Graphics.MeasureString(xcBlk1, font, (int)width).Height;
-				e.Graphics.DrawString(xcBlk1, font, Brushes.Black, new RectangleF(0, 0, width, y));
+				Graphics g = e.Graphics;
+				float y = g.MeasureString(xcBlk1, font, (int)width).Height;
+				g.DrawString(xcBlk1, font, Brushes.Black, new RectangleF(0, 0, width, y));
 				if (image != null)
 				{
-					e.Graphics.DrawImage(image, (width - image.Width) / 2, y, image.Width, image.Height);
+					g.DrawImage(image, (width - image.Width) / 2, y, image.Width, image.Height);
 					y += image.Height;
 				}
-				e.Graphics.DrawString(xcBlk2, font, Brushes.Black, new RectangleF(0, y, width, 9999));
+				g.DrawString(xcBlk2, font, Brushes.Black, new RectangleF(0, y, width, 9999));
 			};
 			document.Print();
 		}
@@ -293,19 +275,14 @@ namespace PosMarket
 		public static string PosStatus(string xcPrinter)
 		{
 			bool ok = PrinterSettings.InstalledPrinters.Cast<string>().Contains(xcPrinter);
-			return Json(ok, ok ? "Štampač je instaliran" : "Štampač nije instaliran: " + xcPrinter);
+			return Json(ok, xcPrinter + (ok ? " je instaliran" : " nije instaliran"));
 		}
 
-		private static IEnumerable<X509Certificate2> Certs()
+		private static X509Certificate2[] Certs()
 		{
 			X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
 			store.Open(OpenFlags.ReadOnly);
-			return store.Certificates.Cast<X509Certificate2>();
-		}
-
-		private static X509Certificate2 CertFind(string xcName)
-		{
-			return Certs().FirstOrDefault(c => c.Subject.Contains(xcName));
+			return store.Certificates.Cast<X509Certificate2>().ToArray();
 		}
 
 		public static string CertList()
@@ -315,7 +292,7 @@ namespace PosMarket
 
 		public static string CertInfo(string xcName)
 		{
-			X509Certificate2 cert = CertFind(xcName);
+			X509Certificate2 cert = Certs().FirstOrDefault(c => c.Subject.Contains(xcName));
 			return cert == null ? "" : cert.ToString(true);
 		}
 
@@ -330,30 +307,20 @@ namespace PosMarket
 			return key == null ? "" : string.Join("\r\n", key.GetSubKeyNames().SelectMany(i => key.OpenSubKey(i).GetValueNames().Select(n => i + ";" + n + "=" + key.OpenSubKey(i).GetValue(n))));
 		}
 
-		private static string Service(ServiceController xoService, int xnMinute, ServiceControllerStatus xnStatus)
-		{
-			try
-			{
-				xoService.WaitForStatus(xnStatus, TimeSpan.FromMinutes(xnMinute));
-			}
-			catch (System.ServiceProcess.TimeoutException)
-			{
-			}
-			return xoService.Status.ToString();
-		}
-
 		public static string StopService(string xcServiceName, int xnMinute)
 		{
 			ServiceController service = new ServiceController(xcServiceName);
 			service.Stop();
-			return Service(service, xnMinute, ServiceControllerStatus.Stopped);
+			service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(xnMinute));
+			return service.Status.ToString();
 		}
 
 		public static string StartService(string xcServiceName, int xnMinute)
 		{
 			ServiceController service = new ServiceController(xcServiceName);
 			service.Start();
-			return Service(service, xnMinute, ServiceControllerStatus.Running);
+			service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMinutes(xnMinute));
+			return service.Status.ToString();
 		}
 
 		public static string ReaderList()
