@@ -69,7 +69,7 @@ public class MainTests
 		Assert.StartsWith(No, PosStatus("Nema"));
 		string pdf = Environment.GetEnvironmentVariable("HOME") + "/PDF";
 		int count = Directory.CreateDirectory(pdf).GetFiles().Length;
-		PosSlip("POS", "Courier New, 8pt", 80, "FISKALNI RAČUN", "KRAJ", Qr_String("abc"));
+		PosSlip("POS", "Courier New, 8pt", 80, "RAČUN", "KRAJ", Qr_String("abc"));
 		Assert.True(SpinWait.SpinUntil(() => Directory.GetFiles(pdf).Length > count, 30000));
 	}
 
