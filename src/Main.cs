@@ -93,9 +93,7 @@ namespace PosMarket
 			{
 				result = "{";
 				result = result + PosMarketLib.QuoteDouble("Success") + ": false, ";
-				// The trailing empty string adds nothing; Description is the last key, so no comma
-				// follows it.
-				result = result + PosMarketLib.QuoteDouble("Description") + ": " + PosMarketLib.QuoteDouble(ex.Message) + "";
+				result = result + PosMarketLib.QuoteDouble("Description") + ": " + PosMarketLib.QuoteDouble(ex.Message);
 				result += "}";
 			}
 			return result;
