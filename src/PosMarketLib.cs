@@ -304,7 +304,7 @@ namespace PosMarket
 		public static string GetPostgreInfo()
 		{
 			RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\PostgreSQL\Installations");
-			return key == null ? "" : string.Join("\r\n", key.GetSubKeyNames().SelectMany(i => key.OpenSubKey(i).GetValueNames().Select(n => i + ";" + n + "=" + key.OpenSubKey(i).GetValue(n))));
+			return key == null ? "" : string.Join("\r\n", from i in key.GetSubKeyNames() let sub = key.OpenSubKey(i) from n in sub.GetValueNames() select i + ";" + n + "=" + sub.GetValue(n));
 		}
 
 		public static string StopService(string xcServiceName, int xnMinute)
